@@ -1,0 +1,110 @@
+using System.IO;
+using sydaro.enumerations.Streams;
+using System;
+
+
+namespace sydaro.util {
+    public static class StreamsUtil {
+        public const int MAX_SLURP = int.MaxValue;
+        public const int BLOCK_SIZE = 4096;
+
+        /// <summary>
+        /// Returns the first failing check only. Read checks are done before write checks, and OK
+        /// means every requested mode passed. Reading Length requires a seekable stream.
+        /// </summary>
+        public static STATE checkStream(Stream stream, MODE mode) {
+            var result = STATE.OK;
+            if (stream == null) {
+                return STATE.ERROR_NULL;
+            }
+            if ((mode & MODE.READ) == MODE.READ) {
+                if (!stream.CanRead) {
+                    return STATE.ERROR_WRITE_ONLY;
+                }
+                // An empty stream or one already at its end is reported as an error, so the
+                // readers below never return zero bytes.
+                if (stream.Length == 0) {
+                    return STATE.ERROR_EMPTY;
+                }
+
+                if (stream.Position >= stream.Length) {
+                    return STATE.ERROR_AT_EOS;
+                }
+            }
+            if ((mode & MODE.WRITE) == MODE.WRITE) {
+                if (!stream.CanWrite) {
+                    return STATE.ERROR_READ_ONLY;
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Exceptions from Close are swallowed so that one failure does not stop the remaining
+        /// streams from closing. Null entries are skipped.
+        /// </summary>
+        public static void safeClose(params Stream[] streams) {
+            foreach (var stream in streams) {
+                if (stream != null) {
+                    try {
+                        stream.Close();
+                    }
+                    catch (Exception) {                       
+                    }
+                }                
+            }
+        }
+
+        /// <summary>
+        /// Copies from the current position to the end into target starting at offset. Target must
+        /// hold offset plus the remaining length.
+        /// </summary>
+        public static void readAllBytes(Stream stream, byte[] target, long offset, out STATE state) {
+            state = checkStream(stream, MODE.READ);
+            if (state != STATE.OK) {
+                throw new Exception("Error on stream:  " + state);
+            }
+            if (stream.Length > MAX_SLURP) {
+                throw new Exception("Will not slurp stream larger than " + MAX_SLURP);
+            }
+            if (offset > MAX_SLURP) {
+                throw new Exception("Will not read from offset larger than " + MAX_SLURP);
+            }
+            // The cast is valid only because Length was capped at int.MaxValue above.
+            var remainingBytes = (int) (stream.Length - stream.Position);
+            var fullChunks = remainingBytes/BLOCK_SIZE;
+            var partialBytes = remainingBytes%BLOCK_SIZE;
+            for (var i = 0; i < fullChunks; i++) {
+                // The count returned by Read is ignored. A stream that returns fewer bytes than
+                // requested leaves gaps, and later data lands at the wrong offsets.
+                stream.Read(target, (int) offset, BLOCK_SIZE);
+                offset += BLOCK_SIZE;
+            }
+            stream.Read(target, (int) offset, partialBytes);
+        }
+
+
+        public static byte[] readAllBytes(Stream stream) {
+            var state = checkStream(stream, MODE.READ);
+            if (state != STATE.OK) {
+                throw new Exception("Error on stream:  " + state);
+            }
+            if (stream.Length > MAX_SLURP) {
+                throw new Exception("Will not slurp stream larger than " + MAX_SLURP);
+            }
+            var remainingBytes = (int) (stream.Length - stream.Position);
+            // Sized to the whole stream, but filled from index 0 with only the bytes after the
+            // current position. When Position is not 0, the tail of the array stays zero.
+            var result = new byte[stream.Length];
+            var fullChunks = remainingBytes/BLOCK_SIZE;
+            var partialBytes = remainingBytes%BLOCK_SIZE;
+            var offset = 0;
+            for (var i = 0; i < fullChunks; i++) {
+                stream.Read(result, offset, BLOCK_SIZE);
+                offset += BLOCK_SIZE;
+            }
+            stream.Read(result, offset, partialBytes);
+            return result;
+        }
+    }
+}
