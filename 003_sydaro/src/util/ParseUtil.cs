@@ -144,19 +144,19 @@ namespace sydaro.util
             // mspe and data85 are never set, so PE and ASCII85 are never reported.
             if (mspe)
             {
-                rc.addQualifiedType(FileType.PARSER.PE);
+                rc.addQualifiedType(FileType.PARSER.PARSER_PE);
             }
             if (mso)
             {
-                rc.addQualifiedType(FileType.PARSER.OLE);
+                rc.addQualifiedType(FileType.PARSER.PARSER_OLE);
             }
             if (msoox)
             {
-                rc.addQualifiedType(FileType.PARSER.OOX);
+                rc.addQualifiedType(FileType.PARSER.PARSER_OOXML);
             }
             if (mspdf)
             {
-                rc.addQualifiedType(FileType.PARSER.PDF);
+                rc.addQualifiedType(FileType.PARSER.PARSER_PDF);
             }
             if (data85)
             {

@@ -88,7 +88,7 @@ namespace sydaro.decompilers.common{
         /// from n, so every path out of this block runs into n and does not come back. A null
         /// bannedEdges allows every edge.
         /// </summary>
-        public bool terminatedBy (BasicBlock n,EdgeBanlist bannedEdges){
+        public bool terminatedBy (BasicBlock n,EdgeBanlist bannedEdges = null){
             // A null bannedEdges returns the cached unfiltered list shared with GetReachables().
             List<BasicBlock> targetReachables = n.GetReachables(bannedEdges);
             bool empty = bannedEdges==null;

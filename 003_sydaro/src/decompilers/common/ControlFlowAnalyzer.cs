@@ -543,10 +543,10 @@ namespace sydaro.decompilers.common {
 
 				// True when the head's fall-through is to[0]. That branch then becomes m_iftrue,
 				// and to[1] becomes m_iffalse.
-				bool isIfFalse = start.defaultNext == start.to[0];
+				bool isHeadIfFalse = start.defaultNext == start.to[0];
 
-				ifStatement.m_iftrue = (isIfFalse ? start0 : start1).decompiler.ToBlock();
-				ifStatement.m_iffalse = (isIfFalse ? start1 : start0).decompiler.ToBlock();
+				ifStatement.m_iftrue = (isHeadIfFalse ? start0 : start1).decompiler.ToBlock();
+				ifStatement.m_iffalse = (isHeadIfFalse ? start1 : start0).decompiler.ToBlock();
 
 				IEnumerable<BranchInfo<T>> live = new List<BranchInfo<T>>() { start0, start1 }.Where(x => x.IsLive());
 				if (live.Count() > 0) {
