@@ -11,7 +11,7 @@ namespace BraneVik
         /// <summary>
         /// The current folder path.
         /// </summary>
-        internal static string CurrentFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Replace("file:\\", "");
+        internal static string CurrentFolder = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 
 
         /// <summary>
