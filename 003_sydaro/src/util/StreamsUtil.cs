@@ -93,9 +93,8 @@ namespace sydaro.util {
                 throw new Exception("Will not slurp stream larger than " + MAX_SLURP);
             }
             var remainingBytes = (int) (stream.Length - stream.Position);
-            // Sized to the whole stream, but filled from index 0 with only the bytes after the
-            // current position. When Position is not 0, the tail of the array stays zero.
-            var result = new byte[stream.Length];
+            // Sized to the bytes after the current position, which fill it from index 0.
+            var result = new byte[remainingBytes];
             var fullChunks = remainingBytes/BLOCK_SIZE;
             var partialBytes = remainingBytes%BLOCK_SIZE;
             var offset = 0;

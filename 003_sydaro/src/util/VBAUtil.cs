@@ -42,8 +42,8 @@ namespace sydaro.util
             {
                 m_rawValue = INFByteReader.readBytesIntoUInt16_LE(twoBytes, 0);
 
-                // Offset width is ceil(log2(output length)) clamped to 4..12. 100 bytes gives 7
-                // offset bits and 9 length bits.
+                // Offset width is ceil(log2(bytes decompressed so far in this chunk)) clamped to
+                // 4..12. 100 bytes gives 7 offset bits and 9 length bits.
                 var offsetBits = (int)System.Math.Ceiling(System.Math.Log(currentOutputLength, 2));
                 if (offsetBits < VBAUtil.OFFSET_MIN_BITS)
                 {
@@ -142,6 +142,9 @@ namespace sydaro.util
             // header.
             long tokenLength = 1;
 
+            // Copy tokens measure their offset/length split from the start of this chunk's output.
+            long chunkOutputStart = outStream.Length;
+
             var chunkHeader = inStream.ReadUInt16();
             tokenLength += 2;
             var magic = chunkHeader & VBAUtil.MASK_MAGIC;
@@ -170,8 +173,8 @@ namespace sydaro.util
 
                 try
                 {
-                    // The bound is checked only per flag byte, so up to eight tokens can run past
-                    // the declared chunk size.
+                    // The bound is checked per flag byte and per token, so the tokens stop at the
+                    // declared chunk size even inside a flag group.
                     while (tokenLength < sizeInBytes)
                     {
                         var flags = inStream.ReadByte();
@@ -180,11 +183,13 @@ namespace sydaro.util
 
                         foreach (bool flag in flagsAr)
                         {
+                            if (tokenLength >= sizeInBytes)
+                                break;
                             if (flag)
                             {
                                 // Flag = 1
 
-                                var copyToken = new CopyToken(inStream.ReadBytes(2), outStream.Length);
+                                var copyToken = new CopyToken(inStream.ReadBytes(2), outStream.Length - chunkOutputStart);
                                 tokenLength += 2;
                                 var offset = copyToken.getOffset();
                                 var length = copyToken.getLength();
@@ -199,18 +204,13 @@ namespace sydaro.util
                                 var data = new byte[length];
 
                                 // Overlapping copy: the source is shorter than the length, so the
-                                // window repeats, as with a run of one byte.
+                                // window repeats byte after byte, as with a run of one byte.
                                 if (offset < length)
                                 {
-                                    //data will need to be read more than once
-                                    int loopLen = length - offset;
-
-                                    while (loopLen > 0)
+                                    outStream.Read(data, 0, offset);
+                                    for (int i = offset; i < length; i++)
                                     {
-                                        outStream.Read(data, 0, offset);
-                                        outStream.Seek(-offset, SeekOrigin.Current);
-                                        outStream.Read(data, offset, loopLen);
-                                        loopLen -= offset;
+                                        data[i] = data[i - offset];
                                     }
                                 }
                                 else
@@ -236,7 +236,7 @@ namespace sydaro.util
                 catch (System.IndexOutOfRangeException) { } // Do nothing except break
                 catch (IOException) { } // Do nothing except break
             } // Data was compressed
-            moreChunks = sizeInBytes > inStream.BaseStream.Length;
+            moreChunks = inStream.BaseStream.Position < inStream.BaseStream.Length;
         }
 
         /// <summary>

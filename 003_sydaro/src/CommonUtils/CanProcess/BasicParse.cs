@@ -166,12 +166,14 @@ namespace Sydaro.CommonUtils.CanProcess
 
         /// <summary>
         /// Only the four-byte PK local-file header is checked, so any ZIP-style archive is reported
-        /// as PARSER_OOXML. The stream position is left after those four bytes.
+        /// as PARSER_OOXML. Like the OLE probe, it reads at the current position and restores it.
         /// </summary>
         public static CanProcessResult CanProcessAsOOXML( ICanProcessStream stream, out FileType.PARSER fileType )
         {
             fileType = FileType.PARSER.PARSER_UNKNOWN;
             CanProcessResult cpr = CanProcessResult.None;
+
+            long startPos = stream.Position;
 
             //look for magic number
             byte[] buffer = new byte[4];
@@ -182,6 +184,9 @@ namespace Sydaro.CommonUtils.CanProcess
                 cpr = CanProcessResult.CanParse | CanProcessResult.CanScore | CanProcessResult.CanExplain;
                 fileType = FileType.PARSER.PARSER_OOXML;
             }
+
+            // reset stream to initial position
+            stream.Position = startPos;
 
             return cpr;
         }

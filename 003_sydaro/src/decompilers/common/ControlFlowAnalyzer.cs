@@ -64,6 +64,7 @@ namespace sydaro.decompilers.common {
 				cur = nextSectionStart;
 			} while (cur != null);
 
+			program = rootScope.ToBlock();
 			return rootScope;
 		}
 

@@ -1,0 +1,75 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Sydaro.CommonUtils.Logging;
+using Sydaro.CommonUtils.Profiling;
+using Xunit;
+
+namespace Sydaro.Tests
+{
+    public class LoggingTests
+    {
+        private static string Receive(UdpClient receiver)
+        {
+            var from = new IPEndPoint(IPAddress.Any, 0);
+            return Encoding.UTF8.GetString(receiver.Receive(ref from));
+        }
+
+        [Fact]
+        public void SyslogDatagramsReachTheConfiguredPort()
+        {
+            using (var receiver = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            using (var client = new SyslogClient())
+            {
+                receiver.Client.ReceiveTimeout = 5000;
+                int port = ((IPEndPoint)receiver.Client.LocalEndPoint).Port;
+                Assert.True(client.ConfigureDestination("127.0.0.1", port));
+
+                // Security facility (4) and Error severity (3) give priority 35.
+                client.Log(DateTime.UtcNow, LogLevel.Error, "my tag", "hello syslog");
+                string rfc5424 = Receive(receiver);
+                Assert.StartsWith("<35>1 ", rfc5424);
+                Assert.Contains(" my_tag - ", rfc5424);
+                Assert.EndsWith("hello syslog", rfc5424);
+
+                client.Protocol = SyslogRFC.RFC3164;
+                client.Log(DateTime.UtcNow, LogLevel.Debug, "my tag", "filtered out");
+                client.Log(DateTime.UtcNow, LogLevel.Warning, "my tag", "hello again");
+                string rfc3164 = Receive(receiver);
+                Assert.StartsWith("<36>", rfc3164);
+                Assert.EndsWith(" my_tag: hello again", rfc3164);
+            }
+        }
+
+        [Fact]
+        public void ProfileReportsTimedTasks()
+        {
+            using (new Profile("profile-using", "artifact-1"))
+            {
+                Thread.Sleep(2);
+            }
+            Profile.Start("profile-start", "artifact-2");
+            Profile.Finish("profile-start", "artifact-2");
+            Profile.Finish("profile-never-started", "artifact-3");
+
+            string path = Path.GetTempFileName();
+            try
+            {
+                Profile.ShowPerformance("test", path, -1);
+                string report = File.ReadAllText(path);
+
+                Assert.Contains("Task: 'profile-using' Count:    1 Ave: ", report);
+                Assert.Contains(" Artifact: artifact-1", report);
+                Assert.Contains("Task: 'profile-start' Count:    1 Ave: ", report);
+                Assert.DoesNotContain("profile-never-started", report);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+}
