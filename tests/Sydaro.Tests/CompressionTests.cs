@@ -22,6 +22,9 @@ namespace Sydaro.Tests
             var messages = new List<string>();
             Assert.Equal(Text, DeflateUtil.decompress(new List<byte[]> { new byte[] { 0x0A, 0x78, 0x9C }, deflated }, true, messages));
             Assert.Equal(Text, DeflateUtil.decompress(new List<byte[]> { deflated }, true, messages));
+            // The headers zlib writes at levels 7-9 and 2-5.
+            Assert.Equal(Text, DeflateUtil.decompress(new List<byte[]> { new byte[] { 0x78, 0xDA }, deflated }, true, messages));
+            Assert.Equal(Text, DeflateUtil.decompress(new List<byte[]> { new byte[] { 0x78, 0x5E }, deflated }, true, messages));
             Assert.Empty(messages);
         }
 
@@ -100,6 +103,26 @@ namespace Sydaro.Tests
             byte[] result = VBAUtil.decompressStreamData(raw, out compressed, out invalid);
 
             Assert.Equal(new string('A', 4096) + "BCBCBCBC", Encoding.ASCII.GetString(result));
+        }
+
+        [Fact]
+        public void VbaChunksAreReadToTheirLastByte()
+        {
+            // A compressed chunk of 8 bytes (size field 5): flags 0b100, 'x', 'y', the token 0x1001
+            // (offset 2, length 4), then 'z'.
+            byte[] endsInALiteral = { 0x05, 0xB0, 0x04, 0x78, 0x79, 0x01, 0x10, 0x7A };
+            // A raw chunk: its header (size field 0xFFF, not compressed), then 4096 data bytes.
+            byte[] rawChunk = new byte[] { 0xFF, 0x3F }.Concat(Enumerable.Repeat((byte)0x2E, 4096)).ToArray();
+            // A compressed chunk of 5 bytes: flags 0, then "!!".
+            byte[] lastChunk = { 0x02, 0xB0, 0x00, 0x21, 0x21 };
+            bool compressed, invalid;
+
+            byte[] one = VBAUtil.decompressStreamData(new byte[] { 0x01 }.Concat(endsInALiteral).ToArray(), out compressed, out invalid);
+            Assert.Equal("xyxyxyz", Encoding.ASCII.GetString(one));
+
+            byte[] three = VBAUtil.decompressStreamData(new byte[] { 0x01 }.Concat(endsInALiteral).Concat(rawChunk).Concat(lastChunk).ToArray(),
+                out compressed, out invalid);
+            Assert.Equal("xyxyxyz" + new string('.', 4096) + "!!", Encoding.ASCII.GetString(three));
         }
     }
 }

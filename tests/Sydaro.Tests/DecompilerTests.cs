@@ -133,10 +133,24 @@ namespace Sydaro.Tests
         {
             var analyzer = Decompile(new Say("init"), new Say("body"), new JumpIf("again", -1), new Ret());
 
-            string source = Flat(analyzer.AsSource());
-            Assert.StartsWith("{ init; while (true) { body; if (again) {", source);
-            Assert.Contains("break;", source);
-            Assert.EndsWith("}; return; }", source);
+            // The taken arm loops back; the fall-through arm leaves the loop.
+            Assert.Equal("{ init; while (true) { body; if (again) { continue; } else /*-1:*/ { break; }; }; return; }",
+                Flat(analyzer.AsSource()));
+        }
+
+        [Fact]
+        public void ATestAtTheTopOrInTheMiddleBreaksOnItsExitArm()
+        {
+            // i=0; L: if d goto X; i=1; goto L; X: return
+            Assert.Equal("{ i=0; while (true) { if (d) { break; } else /*3:*/ { }; i=1; continue; }; return; }",
+                Flat(Decompile(new Say("i=0"), new JumpIf("d", 3), new Say("i=1"), new Jump(-2), new Ret()).AsSource()));
+            // L: a; if e goto X; b; goto L; X: return
+            Assert.Equal("{ while (true) { a; if (e) { break; } else /*3:*/ { }; b; continue; }; return; }",
+                Flat(Decompile(new Say("a"), new JumpIf("e", 3), new Say("b"), new Jump(-3), new Ret()).AsSource()));
+            // L: if d goto X; if c goto E; a; goto J; E: b; J: goto L; (unreached) X: return
+            Assert.Equal("{ while (true) { if (d) { break; } else /*7:*/ { }; if (c) { b; } else /*3:*/ { a; }; continue; }; return; }",
+                Flat(Decompile(new JumpIf("d", 7), new JumpIf("c", 3), new Say("a"), new Jump(2), new Say("b"), new Jump(-5),
+                    new Say("unreached"), new Ret()).AsSource()));
         }
 
         [Fact]

@@ -32,8 +32,8 @@ namespace Sydaro.Tests
                 client.Log(DateTime.UtcNow, LogLevel.Error, "my tag", "hello syslog");
                 string rfc5424 = Receive(receiver);
                 Assert.StartsWith("<35>1 ", rfc5424);
-                Assert.Contains(" my_tag - ", rfc5424);
-                Assert.EndsWith("hello syslog", rfc5424);
+                // The header ends in the UTF-8 byte order mark, EF BB BF.
+                Assert.EndsWith(" my_tag - \uFEFFhello syslog", rfc5424);
 
                 client.Protocol = SyslogRFC.RFC3164;
                 client.Log(DateTime.UtcNow, LogLevel.Debug, "my tag", "filtered out");

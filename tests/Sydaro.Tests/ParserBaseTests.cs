@@ -73,6 +73,11 @@ namespace Sydaro.Tests
                     Assert.IsType<MemoryStream>(parser.Target);
                     Assert.Equal(8, parser.Target.Length);
 
+                    // Only what follows the position is copied.
+                    file.Position = 3;
+                    parser.setTargetStream(file);
+                    Assert.Equal(new byte[] { 4, 5, 6, 7, 8 }, ((MemoryStream)parser.Target).ToArray());
+
                     parser.setMaxFileSlurp(4);
                     file.Position = 0;
                     parser.setTargetStream(file);

@@ -135,6 +135,18 @@ namespace Sydaro.Tests
         }
 
         [Fact]
+        public void ScriptIdSkipsOnlyTheLongWordAndReadsEmptyStringsAsStrings()
+        {
+            // Only the 49-letter name is skipped: the nine JavaScript words after it outscore
+            // "function" and "return", which PowerShell shares.
+            Assert.Equal(ScriptType.Javascript, ScriptId.Identify(
+                "function thisIsAnIdentifierNameLongerThanThirtyTwoLetters() { return typeof window; }\n"
+                + "const items = new Array(); let same = items instanceof Array;\n"));
+            // "" and '' are two quotes each, not Python's three.
+            Assert.Equal(ScriptType.Javascript, ScriptId.Identify("let empty = \"\"; let other = ''; alert(empty + other);"));
+        }
+
+        [Fact]
         public void ScriptIdGivesNoneForUnbalancedParentheses()
         {
             Assert.Equal(ScriptType.None, ScriptId.Identify("def f(x):\n    return ((((x)\n"));

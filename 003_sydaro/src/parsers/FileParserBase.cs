@@ -130,8 +130,8 @@ namespace sydaro.parsers
                     // Only a FileStream at or under m_maxSlurp (64 MiB, 67,108,864 bytes, by
                     // default) is copied. Other streams and larger files are kept as given. The
                     // copy is a read-only MemoryStream, and the source stream is not closed here.
-                    byte[] fileData = new byte[stream.Length];
-                    stream.Read(fileData, 0, (int)stream.Length);
+                    byte[] fileData = new byte[stream.Length - stream.Position];
+                    stream.Read(fileData, 0, fileData.Length);
                     m_targetStream = new MemoryStream(fileData, false);
                 }
                 else

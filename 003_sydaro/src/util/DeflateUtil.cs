@@ -78,11 +78,13 @@ namespace sydaro.util
                 // header is skipped. Otherwise the stream rewinds to just past the optional
                 // line-end byte.
                 if(((testByte != 0x78) || (secondTestByte != 0x01)) &&
+                   ((testByte != 0x78) || (secondTestByte != 0x5E)) &&
                    ((testByte != 0x78) || (secondTestByte != 0x9C)) &&
+                   ((testByte != 0x78) || (secondTestByte != 0xDA)) &&
                    ((testByte != 0x48) || (secondTestByte != 0x89)) &&
                    ((testByte != 0x68) || (secondTestByte != 0xDE)))
                 {
-                    //Not sure whether all 4 of these are real, just fail gracefully if we are wrong
+                    //Not sure whether all 6 of these are real, just fail gracefully if we are wrong
                     ms.Position = shift;
                 }
             }

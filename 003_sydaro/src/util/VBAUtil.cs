@@ -138,9 +138,9 @@ namespace sydaro.util
         /// </summary>
         public static void processChunk(BinaryReader inStream, MemoryStream outStream, out bool moreChunks)
         {
-            // Counts the bytes consumed in the chunk, starting at 3 to cover the size offset and
-            // header.
-            long tokenLength = 1;
+            // Counts the bytes consumed in the chunk, the 2-byte header included, against
+            // sizeInBytes.
+            long tokenLength = 0;
 
             // Copy tokens measure their offset/length split from the start of this chunk's output.
             long chunkOutputStart = outStream.Length;
@@ -163,9 +163,9 @@ namespace sydaro.util
             var isCompressed = chunkHeader & VBAUtil.MASK_ISCOMPRESSED;
             if (isCompressed == 0)
             {
-                // Data is not compressed
-                var unCompressedData = inStream.ReadBytes(sizeInBytes);
-                outStream.Write(unCompressedData, 0, sizeInBytes);
+                // Data is not compressed: the bytes after the header
+                var unCompressedData = inStream.ReadBytes(sizeInBytes - (int)tokenLength);
+                outStream.Write(unCompressedData, 0, unCompressedData.Length);
             }
             else
             {

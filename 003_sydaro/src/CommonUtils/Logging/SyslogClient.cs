@@ -207,7 +207,7 @@ namespace Sydaro.CommonUtils.Logging {
 
                 // ignore MSGID - Syslog.TagMaxLength enforced by calling ToASCIINoSpace(...)
                 // ignore STRUCTURED-DATA - helpful project stuff, e.g. Sydaro product name/version
-                header = Encoding.ASCII.GetBytes(String.Format("<{0}>{1} {2} {3} {4} {5} {6} - {7}",
+                header = Encoding.UTF8.GetBytes(String.Format("<{0}>{1} {2} {3} {4} {5} {6} - {7}",
                     ComputePriority(Facility, severity),
                     1, // versionNumber = 1
                     timestamp.ToUniversalTime().ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fff'Z'"),   // Zulu required for udp transport

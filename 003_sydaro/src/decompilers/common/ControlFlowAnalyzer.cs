@@ -168,9 +168,7 @@ namespace sydaro.decompilers.common {
 		}
 
 		public void FixupLoopControlFlow(BasicBlock block, int branchIdx, InstructionDecompiler<T> context) {
-			// Uses the last successor, which for a single-successor block is its only one. The
-			// branchIdx argument is not read.
-			BasicBlock nextBlock = block.to[block.to.Count - 1];
+			BasicBlock nextBlock = block.to[branchIdx];
 			LoopContext blockNextLoopContext = FindLoopContext(nextBlock);
 			LoopContext blockLoopContext = FindLoopContext(block);
 			if (blockLoopContext != null) {
@@ -179,7 +177,7 @@ namespace sydaro.decompilers.common {
 					context.AddStatement(new sydaro.decompilers.common.statements.Break());
 				}
 				else {
-					if (blockNextLoopContext.BeginsWith(block) && blockNextLoopContext == blockLoopContext) {
+					if (blockNextLoopContext.BeginsWith(nextBlock) && blockNextLoopContext == blockLoopContext) {
 						context.AddStatement(new sydaro.decompilers.common.statements.Continue());
 					}
 					else if (blockNextLoopContext != null && blockLoopContext.EndsWith(nextBlock) || blockNextLoopContext.EndsWith(nextBlock)) {
@@ -301,7 +299,7 @@ namespace sydaro.decompilers.common {
 		}
 
 		public void DecompileBranch(BranchInfo<T> branch, EdgeBanlist bannedEdges) {
-			LoopContext branchLoopContext = FindLoopContext(branch.start);
+			LoopContext branchLoopContext = FindLoopContext(branch.head);
 			ScopedLogger.enter("Processing branch at {0}", branch.start.m_start);
 			ScopedLogger.log("Blocks in branch: {0}", branch.blocks.Count);
 			BasicBlock cur;
@@ -323,7 +321,7 @@ namespace sydaro.decompilers.common {
 				branch.decompiler.MarkDead();
 			}
 			if (branchLoopContext!=null) {	
-				FixupLoopControlFlow(branch.head, 0, branch.decompiler);
+				FixupLoopControlFlow(branch.head, branch.head.to.IndexOf(branch.start), branch.decompiler);
 			}
 			ScopedLogger.leave();
 		}

@@ -113,13 +113,7 @@ namespace sydaro.parsers.model.script
                     inDoubleQuote = false;
                 }
 
-                if (inSingleQuote || inDoubleQuote)
-                {
-                    history = doubleLast;
-                    doubleLast = last;
-                    last = c;
-                }
-                else
+                if (!inSingleQuote && !inDoubleQuote)
                 {
                     // track the parens for balance
                     switch (c)
@@ -152,6 +146,8 @@ namespace sydaro.parsers.model.script
                 // Python block.
                 if ((c == ' ' || c == '\t') && last == '\n' && (doubleLast == ':' || (doubleLast == '\r' && history == ':'))) pythonCnt += 5;
 
+                // The discarded word ends at the first character that is not a letter.
+                if (!((c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z'))) dirtyBuffer = false;
                 if (((c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z')) && !dirtyBuffer)
                 {
                     // Ignore this result if we had too many characters but still
