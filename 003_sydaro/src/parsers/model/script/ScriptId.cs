@@ -146,9 +146,10 @@ namespace sydaro.parsers.model.script
                 // Python block.
                 if ((c == ' ' || c == '\t') && last == '\n' && (doubleLast == ':' || (doubleLast == '\r' && history == ':'))) pythonCnt += 5;
 
+                var isLetter = (c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z');
                 // The discarded word ends at the first character that is not a letter.
-                if (!((c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z'))) dirtyBuffer = false;
-                if (((c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z')) && !dirtyBuffer)
+                if (!isLetter) dirtyBuffer = false;
+                if (isLetter && !dirtyBuffer)
                 {
                     // Ignore this result if we had too many characters but still
                     // continue the rolling window loop
