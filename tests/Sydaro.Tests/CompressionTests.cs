@@ -49,6 +49,8 @@ namespace Sydaro.Tests
         {
             var zip = new MemoryStream();
             var writer = new BinaryWriter(zip);
+            // An unsupported method (12, bzip2) is passed over with its data.
+            WriteEntry(writer, "skipped.bz2", 12, Encoding.ASCII.GetBytes("BZh9 not read"), 20);
             WriteEntry(writer, "stored.txt", 0, Encoding.ASCII.GetBytes("plain"), 5);
             WriteEntry(writer, "dir/deflated.txt", 8, DeflateUtil.compress(Text), Text.Length);
             writer.Write(0x02014b50u); // the central directory ends the local entries

@@ -75,16 +75,10 @@ namespace sydaro.util
                     // Skips the version-needed field so that the next read is the general purpose
                     // flags.
                     br.BaseStream.Seek(2, SeekOrigin.Current);
-                    // A skipped entry restarts the loop right here, mid-header, so the next
-                    // signature read is taken from inside this header.
-                    if ((br.ReadUInt16() & (ushort) ProhibitedFlags) > 0)
-                        continue;
-
+                    var flags = br.ReadUInt16();
                     var compressionMethod = br.ReadUInt16();
                     // Only stored (0) and deflate (8) are accepted.
                     var validCompressionMethod = compressionMethod == 0x0000 || compressionMethod == 0x0008;
-                    if (!validCompressionMethod)
-                        continue;
 
                     // Skips the modification time, date and CRC-32, 2 + 2 + 4 bytes.
                     br.BaseStream.Seek(8, SeekOrigin.Current);
@@ -101,8 +95,14 @@ namespace sydaro.util
                     if (compressedSize > int.MaxValue) // > 2GB = fail
                         break;
 
-                    if (uncompressedSize > int.MaxValue) // > 2GB = fail
+                    // A skipped entry is passed over with its data, so the next read is the next
+                    // local header.
+                    if ((flags & (ushort) ProhibitedFlags) > 0 || !validCompressionMethod ||
+                        uncompressedSize > int.MaxValue) // > 2GB = fail
+                    {
+                        br.BaseStream.Seek(compressedSize, SeekOrigin.Current);
                         continue;
+                    }
 
                     // A truncated final entry yields whatever bytes remain rather than throwing.
                     var remainingInput = Math.Max(br.BaseStream.Length - br.BaseStream.Position, 0);
