@@ -136,6 +136,14 @@ namespace BraneVik
                         string fileName          = fieldArray[CompressedFileInfo.IndexFileName];
                         string extractionPath    = fieldArray[CompressedFileInfo.IndexExtractionPath];
                         string version           = fieldArray[CompressedFileInfo.IndexVersion];
+                        // The file must land inside the destination folder: a rooted path or ".."
+                        // segments that lead out of it reject the whole index.
+                        string destinationRoot   = Path.GetFullPath(_destinationFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                        if (!Path.GetFullPath(Path.Combine(_destinationFolder, extractionPath, fileName)).StartsWith(destinationRoot, StringComparison.Ordinal))
+                        {
+                            _logMessage(String.Format("ValidateIndexFile: '{0}' lies outside the destination folder", trimLine));
+                            return false;
+                        }
                         // Bad dates or numbers throw here rather than returning false; Decompress
                         // catches and reports them.
                         DateTime creationTimeUtc = DateTime.ParseExact(fieldArray[CompressedFileInfo.IndexCreationTimeUtc], 
@@ -241,16 +249,17 @@ namespace BraneVik
                     {
                         using (var decompressedFileStream = new FileStream(destinationFilePath, FileMode.Create, FileAccess.Write, FileShare.Read))
                         {
-                            int bytesRead = 0;
-                            // Copies exactly DecompressedLength bytes. If Read returns 0 before
-                            // that, bytesRead stops advancing and this loop never ends.
+                            long bytesRead = 0;
+                            // Copies DecompressedLength bytes, or less when the compressed data
+                            // ends early; the length check below then reports it.
                             while (bytesRead < fileToDecompress.DecompressedLength)
                             {
-                                // The length is cast to int, so entries of 2 GiB or more do not
-                                // copy correctly.
-                                var bytesLeft = (int)fileToDecompress.DecompressedLength - bytesRead;
-                                var bytesToRead = Math.Min(_readWriteBuffer.Length, bytesLeft);
+                                var bytesToRead = (int)Math.Min(_readWriteBuffer.Length, fileToDecompress.DecompressedLength - bytesRead);
                                 var bytesReadThisTime = decompressionStream.Read(_readWriteBuffer, 0, bytesToRead);
+                                if (bytesReadThisTime == 0)
+                                {
+                                    break;
+                                }
                                 decompressedFileStream.Write(_readWriteBuffer, 0, bytesReadThisTime);
                                 bytesRead += bytesReadThisTime;
                             }

@@ -158,6 +158,14 @@ namespace BraneVik
                     string fileName = parts[CompressedFileInfo.IndexFileName];
                     string extractionPath = parts[CompressedFileInfo.IndexExtractionPath];
                     string version = parts[CompressedFileInfo.IndexVersion];
+                    // The file must land inside the destination folder: a rooted path or ".."
+                    // segments that lead out of it reject the whole index.
+                    string destinationRoot = Path.GetFullPath(_destinationFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                    if (!Path.GetFullPath(Path.Combine(_destinationFolder, extractionPath, fileName)).StartsWith(destinationRoot, StringComparison.Ordinal))
+                    {
+                        _logMessage(string.Format("ValidateIndexFile: '{0}' lies outside the destination folder", trimmedIndexLine));
+                        return false;
+                    }
                     // ParseExact throws on text that does not match DateTimeFormat. The exception
                     // propagates to Decompress.
                     DateTime createTime = DateTime.ParseExact(parts[CompressedFileInfo.IndexCreationTimeUtc],
@@ -269,14 +277,13 @@ namespace BraneVik
                     using (var gzipStream = new GZipStream(sourceFile, CompressionMode.Decompress))
                     using (var destFileStream = new FileStream(destinationFile, FileMode.Create, FileAccess.Write, FileShare.Read))
                     {
-                        int sourceLength = 0;
+                        long sourceLength = 0;
                         // Reading stops at DecompressedLength. For example, 2,500,000 bytes are
                         // read as 1,048,576, then 1,048,576, then 402,848. A zero length skips the
                         // loop and leaves an empty file.
                         while (sourceLength < fileToDecompress.DecompressedLength)
                         {
-                            int lengthToDecompress = (int)fileToDecompress.DecompressedLength - sourceLength;
-                            lengthToDecompress = Math.Min(_readWriteBuffer.Length, lengthToDecompress);
+                            int lengthToDecompress = (int)Math.Min(_readWriteBuffer.Length, fileToDecompress.DecompressedLength - sourceLength);
 
                             int decompressedBytesCount = gzipStream.Read(_readWriteBuffer, 0, lengthToDecompress);
                             if (decompressedBytesCount == 0)

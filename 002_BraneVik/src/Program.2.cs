@@ -8,10 +8,9 @@ namespace BraneVik
     class Program
     {
         /// <summary>
-        /// CodeBase is a file URI; taking the directory and stripping the "file:\" prefix turns it
-        /// into a local folder path.
+        /// CodeBase is a file URI; its local path's folder is the executable's folder.
         /// </summary>
-        static internal string CurrentFolder = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Replace(@"file:\", "");
+        static internal string CurrentFolder = System.IO.Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 
         /// <summary>
         /// Exit code 0 on success and 1 if extraction fails or anything throws.

@@ -144,6 +144,11 @@ namespace Sydaro.Tests
             File.WriteAllText(index, line.Replace("2020/01/02", "02.01.2020"));
             Assert.False(Decompress());
 
+            // An extraction path that leads out of the destination folder.
+            File.WriteAllText(index, line.Replace("a.txt,,", "a.txt,..,"));
+            Assert.False(Decompress());
+            Assert.False(File.Exists(Path.Combine(_folder, "a.txt")));
+
             File.WriteAllText(index, line);
             string data = Path.Combine(_folder, "Data.dat");
             File.Move(data, data + ".away");
