@@ -39,6 +39,12 @@ namespace Sydaro.Tests
     {
     }
 
+    public class Call : Say, CallOp, BranchOp
+    {
+        public Call(string name, int target) : base(name) { this.target = target; }
+        public int target { get; set; }
+    }
+
     public class Name : Expression
     {
         private readonly string _name;
@@ -129,6 +135,32 @@ namespace Sydaro.Tests
         }
 
         [Fact]
+        public void EdgeBanlistsKeepAWalkInsideTheirBlocks()
+        {
+            var a = new BasicBlock(0, 1);
+            var b = new BasicBlock(1, 2);
+            var c = new BasicBlock(2, 3);
+            a.LinkTo(b);
+            a.LinkTo(c);
+            b.LinkTo(c);
+
+            // No parent is needed.
+            var inside = EdgeBanlist.PermittingOnly(new List<BasicBlock> { a, b });
+            Assert.True(inside.Permits(a, b));
+            Assert.False(inside.Permits(a, c));
+            Assert.False(inside.Permits(b, c));
+
+            var fewer = new EdgeBanlist();
+            fewer.WithBan(a, c);
+            Assert.False(inside.EqualBans(fewer));
+            Assert.False(fewer.EqualBans(inside));
+            fewer.WithBan(b, c);
+            Assert.True(inside.EqualBans(fewer));
+            fewer.WithBan(a, b);
+            Assert.False(inside.EqualBans(fewer));
+        }
+
+        [Fact]
         public void BackwardBranchBecomesALoopThatBreaksOut()
         {
             var analyzer = Decompile(new Say("init"), new Say("body"), new JumpIf("again", -1), new Ret());
@@ -193,6 +225,19 @@ namespace Sydaro.Tests
             Assert.False(ok);
             Assert.False(analyzer.CanAnalyze);
             Assert.Throws<InvalidOperationException>(() => analyzer.Decompile(new TinyDecompiler()));
+        }
+
+        [Fact]
+        public void ACallThatEndsTheCodeLinksToNothing()
+        {
+            var analyzer = new ControlFlowAnalyzer<TinyOp>(new List<TinyOp> { new Say("a"), new Call("a()", -1) });
+            bool ok;
+            analyzer.DoAnalysis(out ok);
+            analyzer.FillInstructions(out ok);
+            List<BasicBlock> blocks = analyzer.AnalyzeLinks(out ok);
+
+            Assert.True(ok);
+            Assert.Empty(blocks[blocks.Count - 1].to);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -37,9 +38,19 @@ namespace Sydaro.Tests
 
                 client.Protocol = SyslogRFC.RFC3164;
                 client.Log(DateTime.UtcNow, LogLevel.Debug, "my tag", "filtered out");
-                client.Log(DateTime.UtcNow, LogLevel.Warning, "my tag", "hello again");
+                // The month is the English abbreviation, whatever the culture.
+                CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-FR");
+                try
+                {
+                    client.Log(new DateTime(2026, 2, 3, 4, 5, 6, DateTimeKind.Local), LogLevel.Warning, "my tag", "hello again");
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                }
                 string rfc3164 = Receive(receiver);
-                Assert.StartsWith("<36>", rfc3164);
+                Assert.StartsWith("<36>Feb 03 04:05:06 ", rfc3164);
                 Assert.EndsWith(" my_tag: hello again", rfc3164);
             }
         }
@@ -54,6 +65,15 @@ namespace Sydaro.Tests
             Profile.Start("profile-start", "artifact-2");
             Profile.Finish("profile-start", "artifact-2");
             Profile.Finish("profile-never-started", "artifact-3");
+            // A second start before the finish restarts the timing; one call is recorded.
+            Profile.Start("profile-started-twice", "artifact-4");
+            Profile.Start("profile-started-twice", "artifact-4");
+            Profile.Finish("profile-started-twice", "artifact-4");
+            // Made while profiling was off: nothing to record when disposed once it is on again.
+            Profile.Enable = Profile.EnableEnum.Off;
+            var madeOff = new Profile("profile-made-off", "artifact-5");
+            Profile.Enable = Profile.EnableEnum.Production;
+            madeOff.Dispose();
 
             string path = Path.GetTempFileName();
             try
@@ -65,6 +85,8 @@ namespace Sydaro.Tests
                 Assert.Contains(" Artifact: artifact-1", report);
                 Assert.Contains("Task: 'profile-start' Count:    1 Ave: ", report);
                 Assert.DoesNotContain("profile-never-started", report);
+                Assert.Contains("Task: 'profile-started-twice' Count:    1 Ave: ", report);
+                Assert.DoesNotContain("profile-made-off", report);
             }
             finally
             {

@@ -32,6 +32,22 @@ namespace Sydaro.Tests
         public override CanProcessResult CanProcess(ICanProcessStream stream) { return CanProcessResult.None; }
     }
 
+    // A file stream over a temporary copy of the given bytes that hands out at most three bytes a
+    // read, as any stream may; the file goes when the stream is closed.
+    public class TrickleFileStream : FileStream
+    {
+        private TrickleFileStream(string path) : base(path, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, FileOptions.DeleteOnClose) { }
+
+        public static TrickleFileStream Of(byte[] content)
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, content);
+            return new TrickleFileStream(path);
+        }
+
+        public override int Read(byte[] array, int offset, int count) { return base.Read(array, offset, Math.Min(count, 3)); }
+    }
+
     public class MiniParsedFile : IParsedFile
     {
         private ParseResult _result;
@@ -82,6 +98,13 @@ namespace Sydaro.Tests
                     file.Position = 0;
                     parser.setTargetStream(file);
                     Assert.Same(file, parser.Target);
+                }
+                // A stream that reads a few bytes at a time is copied whole.
+                using (var trickle = TrickleFileStream.Of(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }))
+                {
+                    var fresh = NewParser();
+                    fresh.setTargetStream(trickle);
+                    Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }, ((MemoryStream)fresh.Target).ToArray());
                 }
             }
             finally

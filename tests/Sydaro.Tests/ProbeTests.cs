@@ -43,7 +43,12 @@ namespace Sydaro.Tests
 
         private static void AssertProbe(Probe probe, byte[] file, CanProcessResult result, FileType.PARSER type)
         {
-            using (var stream = new CanProcessStream(new MemoryStream(file)))
+            AssertProbe(probe, new MemoryStream(file), result, type);
+        }
+
+        private static void AssertProbe(Probe probe, Stream file, CanProcessResult result, FileType.PARSER type)
+        {
+            using (var stream = new CanProcessStream(file))
             {
                 FileType.PARSER found;
                 Assert.Equal(result, probe(stream, out found));
@@ -105,9 +110,25 @@ namespace Sydaro.Tests
             Assert.Throws<IOException>(() => new CanProcessStream(unseekable));
         }
 
+        [Fact]
+        public void CanProcessStreamCopiesTheStartOfTheStream()
+        {
+            // Wherever the caller left the stream, and however few bytes each read gives.
+            using (var source = TrickleFileStream.Of(Ole()))
+            {
+                source.Position = 100;
+                AssertProbe(BasicParse.CanProcessAsOLE, source, Everything, FileType.PARSER.PARSER_OLE);
+                Assert.Equal(0, source.Position);
+            }
+        }
+
+        // Read through a stream that gives a few bytes a read, as any stream may.
         private static FileFacts Facts(byte[] file)
         {
-            return ParseUtil.getFileFacts(new MemoryStream(file), new byte[4096]);
+            using (var stream = TrickleFileStream.Of(file))
+            {
+                return ParseUtil.getFileFacts(stream, new byte[4096]);
+            }
         }
 
         [Fact]
@@ -121,6 +142,23 @@ namespace Sydaro.Tests
             Assert.Equal(new[] { FileType.PARSER.ASCIITEXT }, text.getQualifiedTypes().ToArray());
             Assert.Equal(5000, text.getFileLength());
             Assert.Equal(4096, text.getBytesRead());
+
+            // A file over 2 GiB is read one page too.
+            string path = Path.GetTempFileName();
+            try
+            {
+                using (var big = new FileStream(path, FileMode.Open))
+                {
+                    big.SetLength(3L << 30);
+                    var facts = ParseUtil.getFileFacts(big, new byte[4096]);
+                    Assert.Equal(3L << 30, facts.getFileLength());
+                    Assert.Equal(4096, facts.getBytesRead());
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
 
         [Fact]
@@ -142,6 +180,8 @@ namespace Sydaro.Tests
             Assert.Equal(ScriptType.Javascript, ScriptId.Identify(
                 "function thisIsAnIdentifierNameLongerThanThirtyTwoLetters() { return typeof window; }\n"
                 + "const items = new Array(); let same = items instanceof Array;\n"));
+            // A one-letter word is not glued to the next: "in" and "delete" count.
+            Assert.Equal(ScriptType.Javascript, ScriptId.Identify("for (i in o) { delete o[i]; }"));
             // "" and '' are two quotes each, not Python's three.
             Assert.Equal(ScriptType.Javascript, ScriptId.Identify("let empty = \"\"; let other = ''; alert(empty + other);"));
         }

@@ -63,6 +63,9 @@ namespace Sydaro.Tests
             Assert.True(fallback.badCodePageMeansDefault);
             Assert.True(fallback.truncatedRead);
             Assert.False(fallback.containedNulls);
+
+            // A UTF-16 string whose stream ends before its double null.
+            Assert.Equal("Hi", StringUtil.readBinary16BitString(new BinaryReader(new MemoryStream(new byte[] { 0x48, 0, 0x69, 0 })), 10));
         }
 
         [Fact]
@@ -90,6 +93,16 @@ namespace Sydaro.Tests
             StreamsUtil.readAllBytes(stream, target, 2, out state);
             Assert.Equal(new byte[] { 0, 0, 2, 3, 4 }, target);
             Assert.Throws<Exception>(() => StreamsUtil.readAllBytes(stream));
+
+            // A stream that gives a few bytes a read is read whole, each byte in its place.
+            using (var trickle = TrickleFileStream.Of(new byte[] { 1, 2, 3, 4, 5, 6, 7 }))
+            {
+                Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7 }, StreamsUtil.readAllBytes(trickle));
+                trickle.Position = 0;
+                target = new byte[8];
+                StreamsUtil.readAllBytes(trickle, target, 1, out state);
+                Assert.Equal(new byte[] { 0, 1, 2, 3, 4, 5, 6, 7 }, target);
+            }
         }
 
         [Fact]
@@ -101,6 +114,9 @@ namespace Sydaro.Tests
 
             Assert.Equal(4, window.Read(buffer, 0, 10));
             Assert.Equal(new byte[] { 3, 4, 5, 6 }, new ArraySegment<byte>(buffer, 0, 4));
+            Assert.Equal(0, window.Read(buffer, 0, 10));
+            // Past the window's end, too.
+            window.Position = 6;
             Assert.Equal(0, window.Read(buffer, 0, 10));
 
             window.Seek(-1, SeekOrigin.End);

@@ -1,5 +1,6 @@
 using sydaro.enumerations;
 using Sydaro.CommonUtils.CanProcess;
+using sydaro.util;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -131,8 +132,8 @@ namespace sydaro.parsers
                     // default) is copied. Other streams and larger files are kept as given. The
                     // copy is a read-only MemoryStream, and the source stream is not closed here.
                     byte[] fileData = new byte[stream.Length - stream.Position];
-                    stream.Read(fileData, 0, fileData.Length);
-                    m_targetStream = new MemoryStream(fileData, false);
+                    int bytesRead = StreamsUtil.readFully(stream, fileData, 0, fileData.Length);
+                    m_targetStream = new MemoryStream(fileData, 0, bytesRead, false);
                 }
                 else
                 {

@@ -63,23 +63,23 @@ namespace sydaro.util
         public override int Read(byte[] buffer, int offset, int count)
         {
             // Caps the read at the window end, e.g. start 100, length 50 and inner position 140
-            // allow 10 bytes. A position past the end makes the count negative.
-            return _s.Read(buffer, offset, Math.Min(count, (int)(_start + Length - _s.Position)));
+            // allow 10 bytes. A position past the end allows none.
+            return _s.Read(buffer, offset, (int)Math.Max(0, Math.Min(count, _start + Length - _s.Position)));
         }
 
         public override long Seek(long offset, SeekOrigin origin)
         {
+            // Return values are window-relative positions, as Position gives.
             switch (origin)
             {
                 case SeekOrigin.Begin:
-                    return _s.Seek(offset + _start, SeekOrigin.Begin);
+                    return _s.Seek(offset + _start, SeekOrigin.Begin) - _start;
                 case SeekOrigin.End:
                     // Shifts the offset so that End means the window end instead of the inner
                     // stream's end.
-                    return _s.Seek(offset - (_s.Length - _start - Length), SeekOrigin.End);
+                    return _s.Seek(offset - (_s.Length - _start - Length), SeekOrigin.End) - _start;
                 case SeekOrigin.Current:
-                    // Return values are inner-stream positions, not window-relative ones.
-                    return _s.Seek(offset, SeekOrigin.Current);
+                    return _s.Seek(offset, SeekOrigin.Current) - _start;
                 default:
                     return _s.Seek(offset, origin);
             }

@@ -26,13 +26,12 @@ namespace sydaro.util
         public static FileFacts getFileFacts(Stream stream, byte[] raw)
         {
             FileFacts rc = new FileFacts();
-            // Casting Length to int is done before Min; a stream over 2 GB gives a negative or
-            // wrong count.
-            int testedBytes = Math.Min((int) stream.Length, PAGE_SIZE);
+            int testedBytes = (int) Math.Min(stream.Length, PAGE_SIZE);
             rc.setFileLength(stream.Length);
+            // The stream is read from its current position until the page is full or the stream
+            // ends; only the bytes read are tested.
+            testedBytes = StreamsUtil.readFully(stream, raw, 0, testedBytes);
             rc.setBytesRead(testedBytes);
-            // The stream is read from its current position, and a short read is not checked.
-            stream.Read(raw, 0, testedBytes);
             bool ascii = false;
             bool ole = true;
             bool oox = true;
@@ -52,9 +51,9 @@ namespace sydaro.util
             }
             for (int idx = 0; idx < testedBytes; idx++)
             {
-                // The ascii and data flags are never set, so this exit happens only when ole and
-                // pdf are both false.
-                if (!ascii && !ole && !pdf && !data)
+                // The ascii and data flags are never set, so this exit happens only when ole, oox
+                // and pdf are all false.
+                if (!ascii && !ole && !oox && !pdf && !data)
                 {
                     break;
                 }

@@ -56,6 +56,18 @@ namespace sydaro.util {
         }
 
         /// <summary>
+        /// Reads until count bytes are in buffer or the stream ends, and returns how many were read.
+        /// </summary>
+        internal static int readFully(Stream stream, byte[] buffer, int offset, int count) {
+            var total = 0;
+            int read;
+            while (total < count && (read = stream.Read(buffer, offset + total, count - total)) > 0) {
+                total += read;
+            }
+            return total;
+        }
+
+        /// <summary>
         /// Copies from the current position to the end into target starting at offset. Target must
         /// hold offset plus the remaining length.
         /// </summary>
@@ -75,12 +87,10 @@ namespace sydaro.util {
             var fullChunks = remainingBytes/BLOCK_SIZE;
             var partialBytes = remainingBytes%BLOCK_SIZE;
             for (var i = 0; i < fullChunks; i++) {
-                // The count returned by Read is ignored. A stream that returns fewer bytes than
-                // requested leaves gaps, and later data lands at the wrong offsets.
-                stream.Read(target, (int) offset, BLOCK_SIZE);
+                readFully(stream, target, (int) offset, BLOCK_SIZE);
                 offset += BLOCK_SIZE;
             }
-            stream.Read(target, (int) offset, partialBytes);
+            readFully(stream, target, (int) offset, partialBytes);
         }
 
 
@@ -99,10 +109,10 @@ namespace sydaro.util {
             var partialBytes = remainingBytes%BLOCK_SIZE;
             var offset = 0;
             for (var i = 0; i < fullChunks; i++) {
-                stream.Read(result, offset, BLOCK_SIZE);
+                readFully(stream, result, offset, BLOCK_SIZE);
                 offset += BLOCK_SIZE;
             }
-            stream.Read(result, offset, partialBytes);
+            readFully(stream, result, offset, partialBytes);
             return result;
         }
     }

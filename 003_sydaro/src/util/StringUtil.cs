@@ -48,15 +48,15 @@ namespace sydaro.util
             // readLimit 4, three pairs are read, six bytes.
             do
             {
-                // At end of stream this returns fewer than two bytes, and the index on the next
-                // line throws.
+                // At end of stream this returns fewer than two bytes, which ends the string.
                 readBytes = br.ReadBytes(2);
                 amountRead += 2;
 
-                if (readBytes[0] == 0x0 && readBytes[1] == 0x0)
+                if (readBytes.Length < 2 || (readBytes[0] == 0x0 && readBytes[1] == 0x0))
                     break;
 
-                retval.Append(Encoding.Unicode.GetString(readBytes));
+                // Appended as one UTF-16LE code unit, so the two halves of a surrogate pair join up.
+                retval.Append((char) (readBytes[0] | (readBytes[1] << 8)));
             } while (amountRead <= readLimit - readBytes.Length);
 
             return retval.ToString();

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using sydaro.util;
 
 namespace Sydaro.CommonUtils.CanProcess {
     public class CanProcessStream : ICanProcessStream, IDisposable {
@@ -39,9 +40,10 @@ namespace Sydaro.CommonUtils.CanProcess {
             }
             int bytesRead = 0;
             if(content.Length != 0){
-                // This reads from the source's current position, not from 0, and it expects one
-                // Read call to fill the buffer; a short read throws even on a valid stream.
-                bytesRead = s.Read(content, 0, content.Length);
+                // The prefix is the start of the stream, whatever its position, and it is read
+                // until full, however many bytes each Read returns.
+                s.Position = 0;
+                bytesRead = StreamsUtil.readFully(s, content, 0, content.Length);
             }
 
             if (bytesRead < content.Length) {

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
@@ -102,6 +103,7 @@ namespace Sydaro.CommonUtils.Logging {
             if (RefreshInterval > 0) {
                 _UpdateConfigThread = new Thread(UpdateConfigThreadProc);
                 _UpdateConfigThread.Name = "SyslogClient.UpdateConfigThread";
+                _UpdateConfigThread.IsBackground = true;    // does not keep the process alive
                 _UpdateConfigThread.Start();
             }
         }
@@ -197,7 +199,7 @@ namespace Sydaro.CommonUtils.Logging {
                 // time zone is omitted
                 header = Encoding.ASCII.GetBytes(String.Format("<{0}>{1} {2} {3}: ",
                     ComputePriority(Facility, severity),
-                    timestamp.ToLocalTime().ToString("MMM dd HH':'mm':'ss"),
+                    timestamp.ToLocalTime().ToString("MMM dd HH':'mm':'ss", CultureInfo.InvariantCulture),
                     _MachineName,
                     ToASCIINoSpace(tag, TagStringMaxLength)
                     ));
@@ -280,9 +282,9 @@ namespace Sydaro.CommonUtils.Logging {
             // stop using the members first, avoiding race conditions
             _ExitUpdateConfigThread = true;
             // Setting the wake event lets the refresh thread see the exit flag without waiting out
-            // the interval. The event is closed right after, so a thread that has not yet reached
-            // WaitOne can hit a disposed handle.
+            // the interval; the event is closed only once that thread has ended.
             _UpdateConfigThreadWakeEvent?.Set();
+            _UpdateConfigThread?.Join();
 
             // release this thread's reference provisionally
             _UpdateConfigThreadWakeEvent?.Close();

@@ -86,8 +86,8 @@ namespace Sydaro.CommonUtils.Profiling {
 
             lock (_InFlight) {
                 // Start keys only on the hash of task and artifact, so a second Start for the same
-                // pair before its Finish makes Dictionary.Add throw ArgumentException.
-                _InFlight.Add(key, _SharedStopwatch.ElapsedTicks);
+                // pair before its Finish restarts that pair's timing.
+                _InFlight[key] = _SharedStopwatch.ElapsedTicks;
             }
         }
 
@@ -196,10 +196,9 @@ namespace Sydaro.CommonUtils.Profiling {
             if (_Enable == EnableEnum.Off)
                 return;
             // -1 marks an instance that has already been disposed or discarded. When profiling was
-            // Off at construction, the key stays null and the ticks stay 0, so this check does not
-            // guard that case.
-            if (_startTimeTicks == -1)
-                return; // Already disposed or discarded.
+            // Off at construction, the key stays null and there is nothing to record.
+            if (_startTimeTicks == -1 || _ProfilingKey == null)
+                return; // Already disposed or discarded, or never started.
 
             // From here to the end of the function we'd like to minimize execution time as much as possible.
             // To reduce noise, the overhead of the Dispose() method is added to the profile results (though
@@ -207,8 +206,6 @@ namespace Sydaro.CommonUtils.Profiling {
             long endTimeTicks = _SharedStopwatch.ElapsedTicks;
             long totalTicks = endTimeTicks - _startTimeTicks;
 
-            // _Enable is read again at Dispose time. An instance built while Off and disposed
-            // after Enable is turned on stores a null key, and StoreResult then dereferences it.
             StoreResult(_ProfilingKey, totalTicks);
 
             _startTimeTicks = -1;   // Make sure a second call to dispose doesn't record the same event again

@@ -845,7 +845,7 @@ namespace sydaro.decompilers.common {
 					else {
 						// The last block has no successor and yields null here. With no link
 						// added, that block ends the function.
-						BasicBlock next = BlockAfter(blockOfOp);
+						BasicBlock next = blockOfOp == blocks[blocks.Count - 1] ? null : BlockAfter(blockOfOp);
 						if (next != null) {
 							blockOfOp.LinkTo(next);
 							blockOfOp.defaultNext = next;

@@ -30,8 +30,7 @@ namespace sydaro.decompilers.common
 
         /// <summary>
         /// Compares only this level's bans, not the parent chain. A key present on just one side
-        /// means unequal. Each of this side's targets must appear on the other side, but not the
-        /// reverse.
+        /// means unequal, and so do different targets for the same key.
         /// </summary>
         public bool EqualBans(EdgeBanlist other)
         {
@@ -43,7 +42,7 @@ namespace sydaro.decompilers.common
                 {
                     return false;
                 }
-                if (this.banlist[block].Except(other.banlist[block]).Any())
+                if (!this.banlist[block].SetEquals(other.banlist[block]))
                 {
                     return false;
                 }
@@ -89,12 +88,12 @@ namespace sydaro.decompilers.common
         }
 
         /// <summary>
-        /// A null context throws here, because parent.BanCount is read.
+        /// A null context means no parent, and the count starts from 0.
         /// </summary>
         public EdgeBanlist(EdgeBanlist context)
         {
             this.parent = context;
-            BanCount = parent.BanCount;
+            BanCount = parent?.BanCount ?? 0;
         }
 
         /// <summary>

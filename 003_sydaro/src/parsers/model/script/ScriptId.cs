@@ -166,7 +166,7 @@ namespace sydaro.parsers.model.script
                     }
                     currentToken.Append(c);
                 }
-                else if (currentToken.Length >= 2)
+                else if (currentToken.Length > 0)
                 {
                     var result = currentToken.ToString();
                     currentToken.Length = 0;
