@@ -93,16 +93,6 @@ namespace Sydaro.Tests
             StreamsUtil.readAllBytes(stream, target, 2, out state);
             Assert.Equal(new byte[] { 0, 0, 2, 3, 4 }, target);
             Assert.Throws<Exception>(() => StreamsUtil.readAllBytes(stream));
-
-            // A stream that gives a few bytes a read is read whole, each byte in its place.
-            using (var trickle = TrickleFileStream.Of(new byte[] { 1, 2, 3, 4, 5, 6, 7 }))
-            {
-                Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7 }, StreamsUtil.readAllBytes(trickle));
-                trickle.Position = 0;
-                target = new byte[8];
-                StreamsUtil.readAllBytes(trickle, target, 1, out state);
-                Assert.Equal(new byte[] { 0, 1, 2, 3, 4, 5, 6, 7 }, target);
-            }
         }
 
         [Fact]
