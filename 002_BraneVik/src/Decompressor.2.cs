@@ -115,6 +115,8 @@ namespace BraneVik
         {
             filesToDecompress = new List<CompressedFileInfo>();
 
+            string destinationRoot = Path.GetFullPath(_destinationFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+
             using (var reader = new StreamReader(_indexFile))
             {
                 string line;
@@ -136,9 +138,8 @@ namespace BraneVik
                         string fileName          = fieldArray[CompressedFileInfo.IndexFileName];
                         string extractionPath    = fieldArray[CompressedFileInfo.IndexExtractionPath];
                         string version           = fieldArray[CompressedFileInfo.IndexVersion];
-                        // The file must land inside the destination folder: a rooted path or ".."
-                        // segments that lead out of it reject the whole index.
-                        string destinationRoot   = Path.GetFullPath(_destinationFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                        // The file must land inside the destination folder (destinationRoot): a rooted
+                        // path or ".." segments that lead out of it reject the whole index.
                         if (!Path.GetFullPath(Path.Combine(_destinationFolder, extractionPath, fileName)).StartsWith(destinationRoot, StringComparison.Ordinal))
                         {
                             _logMessage(String.Format("ValidateIndexFile: '{0}' lies outside the destination folder", trimLine));

@@ -132,6 +132,8 @@ namespace BraneVik
             // returned.
             filesToDecompress = new List<CompressedFileInfo>();
 
+            string destinationRoot = Path.GetFullPath(_destinationFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+
             using (var rdr = new StreamReader(_indexFile))
             {
                 string indexLine;
@@ -158,9 +160,8 @@ namespace BraneVik
                     string fileName = parts[CompressedFileInfo.IndexFileName];
                     string extractionPath = parts[CompressedFileInfo.IndexExtractionPath];
                     string version = parts[CompressedFileInfo.IndexVersion];
-                    // The file must land inside the destination folder: a rooted path or ".."
-                    // segments that lead out of it reject the whole index.
-                    string destinationRoot = Path.GetFullPath(_destinationFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                    // The file must land inside the destination folder (destinationRoot): a rooted
+                    // path or ".." segments that lead out of it reject the whole index.
                     if (!Path.GetFullPath(Path.Combine(_destinationFolder, extractionPath, fileName)).StartsWith(destinationRoot, StringComparison.Ordinal))
                     {
                         _logMessage(string.Format("ValidateIndexFile: '{0}' lies outside the destination folder", trimmedIndexLine));
