@@ -15,8 +15,7 @@ namespace Sydaro.CommonUtils.CanProcess
     public static class BasicParse
     {
         /// <summary>
-        /// Shorthand for the full result that the PE probe returns for the listed subsystem values;
-        /// the other probes build the same three flags inline.
+        /// Shorthand for the full result: the file can be parsed, scored and explained.
         /// </summary>
         private const CanProcessResult Everything = CanProcessResult.CanParse | CanProcessResult.CanScore | CanProcessResult.CanExplain;
         private const CanProcessResult Nothing = CanProcessResult.None;
@@ -132,7 +131,7 @@ namespace Sydaro.CommonUtils.CanProcess
             if ( ! bValid)
                 return CanProcessResult.None; //all bad
             else
-                return CanProcessResult.CanParse | CanProcessResult.CanScore | CanProcessResult.CanExplain;
+                return Everything;
         }
 
         /// <summary>
@@ -152,9 +151,9 @@ namespace Sydaro.CommonUtils.CanProcess
             // stays zero and the compare simply fails.
             stream.Read( buffer, 0, 8 );
 
-            if (sydaro.util.ByteUtils.byteArrayCompare(buffer, MAGIC_OLE_HEAD))
+            if (ByteUtils.byteArrayCompare(buffer, MAGIC_OLE_HEAD))
             {
-                cpr = CanProcessResult.CanParse | CanProcessResult.CanScore | CanProcessResult.CanExplain;
+                cpr = Everything;
                 fileType = FileType.PARSER.PARSER_OLE;
             }
 
@@ -179,9 +178,9 @@ namespace Sydaro.CommonUtils.CanProcess
             byte[] buffer = new byte[4];
             stream.Read( buffer, 0, 4 );
 
-            if (sydaro.util.ByteUtils.byteArrayCompare(buffer, MAGIC_PK_HEAD))
+            if (ByteUtils.byteArrayCompare(buffer, MAGIC_PK_HEAD))
             {
-                cpr = CanProcessResult.CanParse | CanProcessResult.CanScore | CanProcessResult.CanExplain;
+                cpr = Everything;
                 fileType = FileType.PARSER.PARSER_OOXML;
             }
 
@@ -213,26 +212,26 @@ namespace Sydaro.CommonUtils.CanProcess
                 stream.Read( bytes, 0, bytes.Length );
                 // BitConverter uses machine byte order. On a little-endian host the file bytes CA
                 // FE BA BE read as 0xBEBAFECA, which is why both orders of every magic are listed.
-                uint OBJC_ENDIAN = BitConverter.ToUInt32( bytes, 0 );
-                if ( OBJC_ENDIAN == 0xCAFEBABE || OBJC_ENDIAN == 0xBEBAFECA || OBJC_ENDIAN == 0xcefaedfe || OBJC_ENDIAN == 0xcffaedfe
-                    || OBJC_ENDIAN == 0xfeedface || OBJC_ENDIAN == 0xfeedfacf)
+                uint magic = BitConverter.ToUInt32( bytes, 0 );
+                if ( magic == 0xCAFEBABE || magic == 0xBEBAFECA || magic == 0xcefaedfe || magic == 0xcffaedfe
+                    || magic == 0xfeedface || magic == 0xfeedfacf)
                 {
-                    cpr = CanProcessResult.CanParse | CanProcessResult.CanScore | CanProcessResult.CanExplain;
+                    cpr = Everything;
                     fileType = FileType.PARSER.PARSER_MACHO;
 
                     //need special checking for MACHOFAT, MACHOJAVA  
-                    if ( OBJC_ENDIAN == 0xCAFEBABE || OBJC_ENDIAN == 0xBEBAFECA )
+                    if ( magic == 0xCAFEBABE || magic == 0xBEBAFECA )
                     {
                         //possible Java CLASS file..lets check the version number
-                        byte[] retva = new byte[2];
+                        byte[] majorVersion = new byte[2];
                         //skip minor
                         stream.Seek( 2, SeekOrigin.Current );
                         //can blow up if someone passes us a really short file
-                        stream.Read( retva, 0, retva.Length );
+                        stream.Read( majorVersion, 0, majorVersion.Length );
                         // Only the second byte of the big-endian major version is compared. For
                         // example, major version 52 (0x34) is at least 0x2B and is treated as a
                         // Java class, while a small value such as 2 stays a fat Mach-O.
-                        if ( retva[1] >= VER_JAVA_MIN )
+                        if ( majorVersion[1] >= VER_JAVA_MIN )
                         {
                             // A Java class file is handed back with no flags, so no Mach-O
                             // processing is attempted, but the type is set to PARSER_MACHOJAVA so
@@ -312,15 +311,14 @@ namespace Sydaro.CommonUtils.CanProcess
                         //move to Subsystem field within the optional header
                         stream.Seek( 66, SeekOrigin.Current );
                         // The 66-byte skip from the end of Magic lands on optional-header offset
-                        // 68, which holds the Subsystem in both PE32 and PE32+. The local name
-                        // Machine actually holds that Subsystem value.
-                        ushort Machine = stream.ReadUInt16();
-                        if ( Machine > 16 )
+                        // 68, which holds the Subsystem in both PE32 and PE32+.
+                        ushort Subsystem = stream.ReadUInt16();
+                        if ( Subsystem > 16 )
                             return CanProcessResult.None;
 
                         fileType = FileType.PARSER.PARSER_PE;
 
-                        switch ( Machine )
+                        switch ( Subsystem )
                         {
                             case 1:
                             case 2:
