@@ -126,7 +126,7 @@ namespace sydaro.parsers
             public void setTargetStream(Stream stream)
             {
                 //auto-slurp if necessary
-                if (((stream is FileStream) == true) && (stream.Length <= m_maxSlurp))
+                if ((stream is FileStream) && (stream.Length <= m_maxSlurp))
                 {
                     // Only a FileStream at or under m_maxSlurp (64 MiB, 67,108,864 bytes, by
                     // default) is copied. Other streams and larger files are kept as given. The

@@ -69,11 +69,11 @@ namespace sydaro.util
         {
             if (type.Equals(type_ulong))
             {
-                UInt64 upToIt = (UInt64)value;
+                UInt64 bits = (UInt64)value;
                 UInt64 flag = (UInt64)flagsToCheck;
                 // Requires all bits of the flag to be set, not just one. A zero flag always counts
                 // as set.
-                return (upToIt & flag) == flag;
+                return (bits & flag) == flag;
             }
             else
             {

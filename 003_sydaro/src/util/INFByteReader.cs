@@ -110,7 +110,7 @@ namespace sydaro.util {
         /// chunksize 16 and a null at index 3 of the second chunk, the length is 3 + 16 = 19.
         /// </summary>
         public static byte[] readStreamUntilNull(System.IO.BinaryReader br, int chunksize, int maxChunks) {
-            var startPostion = br.BaseStream.Position;
+            var startPosition = br.BaseStream.Position;
             var data = br.ReadBytes(chunksize);
             var chunkOffset = 0;
             var nullFound = false;
@@ -130,7 +130,7 @@ namespace sydaro.util {
             if (!nullFound) {
                 lengthResult = chunksize * maxChunks;    //not found, return max chunk
             }
-            br.BaseStream.Position = startPostion;
+            br.BaseStream.Position = startPosition;
             return br.ReadBytes(lengthResult);            
         }
         /// <summary>

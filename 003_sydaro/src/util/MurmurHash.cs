@@ -304,7 +304,7 @@ namespace sydaro.util {
             if (hashString.Length != 16) {
                 throw new ArgumentException();
             }
-            var hash = new byte[8];
+            var hash = new byte[Size];
             var i = 0;
             for (var w = 0; w < hash.Length; ++w) {
                 byte b;
@@ -361,7 +361,7 @@ namespace sydaro.util {
         }
 
         public byte[] GetBytes() {
-            var bytes = new byte[8];
+            var bytes = new byte[Size];
             BigEndianBitConverter.GetBytes(this.Hash, bytes, 0);
             return bytes;
         }

@@ -186,13 +186,13 @@ namespace sydaro.util
         */
         public static byte[] stripNonPrintable(byte[] rawData)
         {
-            var sb = new List<byte>(rawData.Length);
+            var printable = new List<byte>(rawData.Length);
 
             foreach (var b in rawData)
                 if (b == 0x0 || b > 0x1F && b < 0x7F)
-                    sb.Add(b);
+                    printable.Add(b);
 
-            return sb.ToArray();
+            return printable.ToArray();
         }
 
 
@@ -217,8 +217,8 @@ namespace sydaro.util
             bool foundNull = false;
 
             var truncatedRead = sizeToRead > maxReadAllowed;
-            var kaySizeTooRead = truncatedRead ? maxReadAllowed : sizeToRead;
-            var bytesRead = br.ReadBytes((int) kaySizeTooRead);
+            var cappedSizeToRead = truncatedRead ? maxReadAllowed : sizeToRead;
+            var bytesRead = br.ReadBytes((int) cappedSizeToRead);
 
             if (bytesRead.Length != 0)
             {
@@ -273,11 +273,11 @@ namespace sydaro.util
 
             // An odd byte count cannot be whole UTF-16 units, so it is flagged rather than
             // rejected.
-            failedModulus = sizeToRead % 2 != 0 ? true : false;
+            failedModulus = sizeToRead % 2 != 0;
 
             var truncatedRead = sizeToRead > maxReadAllowed;
-            var kaySizeTooRead = truncatedRead ? maxReadAllowed : sizeToRead;
-            var bytesRead = br.ReadBytes((int) kaySizeTooRead);
+            var cappedSizeToRead = truncatedRead ? maxReadAllowed : sizeToRead;
+            var bytesRead = br.ReadBytes((int) cappedSizeToRead);
 
             if (bytesRead.Length != 0)
             {

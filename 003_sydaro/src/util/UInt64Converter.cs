@@ -57,7 +57,7 @@ namespace sydaro.util
                     ul = UInt64.Parse(value.ToString());
                 }
 
-                if (ul > 0x7FFFFFFFFFFFFFFF)
+                if (ul > long.MaxValue)
                 {
                     // Writes the original value's text, which for ulong is the same digits.
                     writer.WriteValue(value.ToString());

@@ -109,13 +109,13 @@ namespace sydaro.util
             var isCompressed = signHeader & VBAUtil.MASK_ISCOMPRESSED;
             // This reflects only the first chunk's flag. Later chunks are read by their own
             // headers.
-            wasCompressed = (isCompressed == 0) ? false : true;
+            wasCompressed = isCompressed != 0;
 
             var inStream = new MemoryStream(rawData, false);
             var inReader = new BinaryReader(inStream);
             var outStream = new MemoryStream(rawData.Length);
             // Positions the reader on the first chunk header, just after the signature byte.
-            inStream.Position = (long)(startAt + VBAUtil.SIGNATURE_LEN);
+            inStream.Position = startAt + VBAUtil.SIGNATURE_LEN;
             var originalLength = inStream.Length - 1;
 
             var moreChunks = true;
@@ -246,14 +246,14 @@ namespace sydaro.util
         {
             return new bool[8]
         {
-        ((flagsByte & VBAUtil.MASK_FLAG_0) == 0x00) ? false : true,
-        ((flagsByte & VBAUtil.MASK_FLAG_1) == 0x00) ? false : true,
-        ((flagsByte & VBAUtil.MASK_FLAG_2) == 0x00) ? false : true,
-        ((flagsByte & VBAUtil.MASK_FLAG_3) == 0x00) ? false : true,
-        ((flagsByte & VBAUtil.MASK_FLAG_4) == 0x00) ? false : true,
-        ((flagsByte & VBAUtil.MASK_FLAG_5) == 0x00) ? false : true,
-        ((flagsByte & VBAUtil.MASK_FLAG_6) == 0x00) ? false : true,
-        ((flagsByte & VBAUtil.MASK_FLAG_7) == 0x00) ? false : true
+        ((flagsByte & VBAUtil.MASK_FLAG_0) != 0x00),
+        ((flagsByte & VBAUtil.MASK_FLAG_1) != 0x00),
+        ((flagsByte & VBAUtil.MASK_FLAG_2) != 0x00),
+        ((flagsByte & VBAUtil.MASK_FLAG_3) != 0x00),
+        ((flagsByte & VBAUtil.MASK_FLAG_4) != 0x00),
+        ((flagsByte & VBAUtil.MASK_FLAG_5) != 0x00),
+        ((flagsByte & VBAUtil.MASK_FLAG_6) != 0x00),
+        ((flagsByte & VBAUtil.MASK_FLAG_7) != 0x00)
         };
         }
 

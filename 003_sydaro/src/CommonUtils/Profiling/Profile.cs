@@ -180,8 +180,8 @@ namespace Sydaro.CommonUtils.Profiling {
         /// until needed.
         /// <param name="task">Identifies the code doing work</param>
         /// <param name="artifact">A string as unique as needed to distinguish the instance being operated on</param>
-        /// <param name="format">A format string for Strung.Format</param>
-        /// <param name="parameters">parameters to use as args to Strung.Format</param>
+        /// <param name="format">A format string for String.Format</param>
+        /// <param name="parameters">parameters to use as args to String.Format</param>
         /// </summary>
         public Profile(string task, string artifact, string format, params object[] parameters)
         {
@@ -346,7 +346,7 @@ namespace Sydaro.CommonUtils.Profiling {
                         // Count is at least 1 for every stored task, so this division is never by
                         // zero. Example: Sum 30000 ticks, Count 3, freq 10 MHz gives 1.0 ms.
                         double average = results.Sum / results.Count * conversionFactorToMilliSeconds;
-                        double worst = (long)results.WorstTicks * conversionFactorToMilliSeconds;
+                        double worst = results.WorstTicks * conversionFactorToMilliSeconds;
 
                         List<float> times = results.EachTime;
                         if (quantileCount > 0 && results.EachTime != null && results.EachTime.Count > 0) {
