@@ -138,8 +138,6 @@ namespace sydaro.decompilers.common {
 				// A plain block continues at its fall-through only when that edge is still
 				// permitted. A banned fall-through ends the current chain with a null next
 				// section.
-				nextSectionStart = block.defaultNext;
-
 				if (bannedEdges.Permits(block, block.defaultNext)) {
 					nextSectionStart = block.defaultNext;
 				} else {
@@ -237,7 +235,7 @@ namespace sydaro.decompilers.common {
 				var fromNotInLoop = nextLoopSectionStart.from.Where(x => loopSpecificPrunes.Permits(x, nextLoopSectionStart)).ToArray();
 				var toNotInLoop = nextLoopSectionStart.to.Where(x => loopSpecificPrunes.Permits(nextLoopSectionStart, x)).ToArray();
 
-				ScopedLogger.log("FROMS COUNT: " + fromNotInLoop.Count());
+				ScopedLogger.log("FROMS COUNT: " + fromNotInLoop.Length);
 
 				int oldBanCount = loopSpecificPrunes.BanCount;
 				// With one permitted successor, all of this block's edges are banned instead.
@@ -260,7 +258,7 @@ namespace sydaro.decompilers.common {
 							} else {
 								ScopedLogger.log(" No path");
 							}
-							if (inner.PathTo(nextSectionStart, pathFinder) != null) {
+							if (path != null) {
 								loopSpecificPrunes.WithBan(inner, nextLoopSectionStart);
 							}
 						}
@@ -662,21 +660,7 @@ namespace sydaro.decompilers.common {
 			if (validations.Count == 1) {
 				return validations[0];
 			}
-			List<BasicBlock> r0 = start.GetReachables(bannedEdges);
-
-			List<BasicBlock> r1 = new List<BasicBlock>();
-			if (bannedEdges.Permits(start, validations[0])) {
-				r1.Add(validations[0]);
-				r1.AddRange(validations[0].GetReachables(bannedEdges));
-			}
-
-			List<BasicBlock> r2 = new List<BasicBlock>();
-			if (bannedEdges.Permits(start, validations[1])) {
-				r2.Add(validations[1]);
-				r2.AddRange(validations[1].GetReachables(bannedEdges));
-			}
-
-			foreach (BasicBlock block in r0) {
+			foreach (BasicBlock block in start.GetReachables(bannedEdges)) {
 				if (start.terminatedBy(block, bannedEdges)) {
 					return block;
 				}
@@ -716,8 +700,7 @@ namespace sydaro.decompilers.common {
 				analysisSuccess = true;
 				return blocks;
 			}
-			foreach (T inst in m_instructions) {
-				Instruction instr = (Instruction)inst;
+			foreach (T instr in m_instructions) {
 				uint nextPc = pc + instr.size;
 				// A break op ends its block, so the following instruction starts a new one.
 				if (instr is BreakOp) {
@@ -799,8 +782,7 @@ namespace sydaro.decompilers.common {
 				return null;
 			}
 			uint pc = 0;
-			foreach (T inst in m_instructions) {
-				Instruction instr = (Instruction)inst;
+			foreach (T instr in m_instructions) {
 				BasicBlock blockOfOp = BlockFor(pc);
 				uint nextPc = pc + instr.size;
 				if (blockOfOp.m_end == nextPc) { //we only have to check if the very last op of the block could branch
@@ -871,8 +853,7 @@ namespace sydaro.decompilers.common {
 				return null;
 			}
 			uint pc = 0;
-			foreach (T inst in m_instructions) {
-				Instruction instr = (Instruction)inst;
+			foreach (T instr in m_instructions) {
 				uint nextPc = pc + instr.size;
 				BlockFor(pc).AddOp(instr);
 				pc = nextPc;
@@ -927,11 +908,10 @@ namespace sydaro.decompilers.common {
 			// If the loop stops because max <= min without a match, pos is still returned when it
 			// is in range. Callers therefore rely on every address they pass lying inside some
 			// block.
-			int idx = pos;
-			if (idx < 0 || idx >= blocks.Count) {
+			if (pos < 0 || pos >= blocks.Count) {
 				return null;
 			}
-			return blocks[idx];
+			return blocks[pos];
 		}
 
 		/// <summary>
@@ -958,14 +938,13 @@ namespace sydaro.decompilers.common {
 					break;
 				}
 			}
-			int idx = pos;
-			if (idx < 0 || idx >= blocks.Count) {
+			if (pos < 0 || pos >= blocks.Count) {
 				return null;
 			}
-			if (idx + 1 >= blocks.Count || idx < 0) {
+			if (pos + 1 >= blocks.Count || pos < 0) {
 				throw new InvalidInstructionAddressException(string.Format("Attempted to get block after block at {0}", before.m_start));
 			}
-			return blocks[idx + 1];
+			return blocks[pos + 1];
 		}
 	}
 }

@@ -1,1 +1,0 @@
-using System;using System.Collections.Generic;using System.Linq;namespace sydaro.decompilers.exceptions{public class InvalidInstructionAddressException:Exception{public InvalidInstructionAddressException(string message):base(message){}}}

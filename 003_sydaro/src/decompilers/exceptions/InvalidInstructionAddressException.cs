@@ -1,0 +1,11 @@
+using System;
+
+namespace sydaro.decompilers.exceptions
+{
+    public class InvalidInstructionAddressException : Exception
+    {
+        public InvalidInstructionAddressException(string message) : base(message)
+        {
+        }
+    }
+}
