@@ -27,7 +27,7 @@ namespace BraneVik
 
                 ShowHeader();
  
-                var extractor      = new ResourceExtractor();
+                var extractor = new ResourceExtractor();
                 if (!extractor.Extract())
                 {
                     result = 1;

@@ -82,7 +82,7 @@ namespace BraneVik
             try
             {
                 byte[] indexFileBinary = Properties.Resources.CompressedIndexFile;
-                _indexFilePath                   = Path.Combine(targetFolder, IndexFileName);
+                _indexFilePath = Path.Combine(targetFolder, IndexFileName);
                 // CreateNew fails if the file already exists, which cannot happen in a freshly
                 // created folder.
                 using (var indexFileStream = new FileStream(_indexFilePath, FileMode.CreateNew, FileAccess.Write, FileShare.Read))
@@ -99,7 +99,7 @@ namespace BraneVik
             try
             {
                 byte[] dataFileBinary = Properties.Resources.CompressedDataFile;
-                _dataFilePath        = Path.Combine(targetFolder, DataFileName);
+                _dataFilePath = Path.Combine(targetFolder, DataFileName);
                 using (var dataFileStream = new FileStream(_dataFilePath, FileMode.CreateNew, FileAccess.Write, FileShare.Read))
                 {
                     dataFileStream.Write(dataFileBinary, 0, dataFileBinary.Length);
@@ -155,7 +155,7 @@ namespace BraneVik
         {
             var folderDeleted = false;
             for(var i = 0; i < 60 && !folderDeleted; i++)
-               {
+            {
                 try
                 {
                     Directory.Delete(folderPath, recursive);
