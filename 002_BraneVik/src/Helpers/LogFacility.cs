@@ -77,7 +77,7 @@ namespace BraneVik.Helpers
                     {
                         using (var writer = new StreamWriter(filePath, true))
                         {
-                            if (fileExisted == false)
+                            if (!fileExisted)
                             {
                                 // Only the run that creates the day's file grants the built-in
                                 // Users group Modify rights, so processes under other accounts can

@@ -58,7 +58,7 @@ namespace sydaro.parsers
             // Passing null while unset leaves it unset.
             if (m_sha256 != null)
             {
-                if (ByteUtils.byteArrayCompare(sha256, m_sha256) == false)
+                if (!ByteUtils.byteArrayCompare(sha256, m_sha256))
                 {
                     throw new Exception("Attempted to change ParseResult SHA256 to different SHA");
                 }
